@@ -1,0 +1,52 @@
+using NLog;
+using NLog.Config;
+using NLog.Targets;
+using Rensavio.Logging.Standard.BusinessObjects.Interfaces;
+using System.Text;
+
+namespace Rensavio.Logging.Standard.BusinessServices.Implementation
+{
+    /// <summary>
+    /// This sends mail through an NLog MailTarget and does not implement IEmailNotification.
+    /// </summary>
+    public class EmailNotification
+    {
+        private readonly Logger _logger = LogManager.GetCurrentClassLogger();
+        public void SendNotification(ILogInfo logInfo)
+        {
+            var target1 = LogManager.Configuration.FindTargetByName("ErrorEmail");
+            
+            MailTarget mailTarget = new MailTarget();
+            // If the target is missing, a Fatal entry is logged but a blank MailTarget is still
+            // sent.
+            if (target1 != null)
+            {
+                if (target1 is MailTarget)
+                    mailTarget = target1 as MailTarget;
+            }
+            else
+            {
+                _logger.Fatal("No Email sender Found in Config for notification Email");
+            }
+            SetTarget(mailTarget, logInfo);
+
+            // ConfigureForTargetLogging replaces the whole NLog configuration with this single
+            // target, so later logging goes only to mail.
+            SimpleConfigurator.ConfigureForTargetLogging(mailTarget, LogLevel.Debug);
+            // The logged text is just a trigger, because the target body overrides the message.
+            _logger.Debug("Message");
+        }
+        public void SetTarget(MailTarget target, ILogInfo logInfo)
+        {
+            target.Name = "Mailing";
+            target.Subject = logInfo.Subject;
+            StringBuilder sb1 = new StringBuilder();
+            sb1.AppendLine($"Class Name : {logInfo.ClassName}");
+            sb1.AppendLine($"Method Name : {logInfo.MethodName}");
+            sb1.AppendLine($"Arguments : {logInfo.Arguments}");
+            sb1.AppendLine($"Exception Message : {logInfo.Message}");
+            sb1.AppendLine($"Exception StackTrace : {logInfo.StackTrace}");
+            target.Body = sb1.ToString();
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using NLog;
+using NLog.Config;
+using NLog.Targets;
+using Rensavio.Logging.Standard.BusinessObjects.Interfaces;
+using Rensavio.Logging.Standard.BusinessServices.Interfaces;
+using System.Text;
+
+namespace Rensavio.Logging.Standard.BusinessServices.Implementation
+{
+    /// <summary>
+    /// Unlike EmailNotification, this class sends nothing when "ErrorEmail" is missing.
+    /// </summary>
+    public class NlogEmailNotification : IEmailNotification
+    {
+        public void SendNotification(ILogInfo logInfo)
+        {
+            Logger logger = LogManager.GetCurrentClassLogger();
+            var target1 = LogManager.Configuration.FindTargetByName("ErrorEmail");
+            MailTarget mailTarget = new MailTarget();
+            if (target1 != null)
+            {
+                // If a target named "ErrorEmail" exists but is not a MailTarget, a fresh
+                // MailTarget is used in its place.
+                if (target1 is MailTarget)
+                    mailTarget = target1 as MailTarget;
+
+                SetTarget(mailTarget, logInfo);
+
+                // This swaps the global NLog configuration for mail-only logging at Debug level
+                // and above.
+                SimpleConfigurator.ConfigureForTargetLogging(mailTarget, LogLevel.Debug);
+                logger.Debug("Message");
+            }
+            else
+            {
+                logger.Fatal("No Email sender Found in Config for notification Email");
+            }
+        }
+        private void SetTarget(MailTarget target, ILogInfo logInfo)
+        {
+            target.Name = "Mailing";
+            target.Subject = logInfo.Subject;
+            StringBuilder sb1 = new StringBuilder();
+            sb1.AppendLine($"Class Name : {logInfo.ClassName}");
+            sb1.AppendLine($"Method Name : {logInfo.MethodName}");
+            sb1.AppendLine($"Arguments : {logInfo.Arguments}");
+            sb1.AppendLine($"Exception Message : {logInfo.Message}");
+            sb1.AppendLine($"Exception StackTrace : {logInfo.StackTrace}");
+            target.Body = sb1.ToString();
+        }
+    }
+}
