@@ -30,6 +30,17 @@ namespace Rensavio.Logging.Standard
         /// </summary>
         public string ApplicationName { get; set; }
 
+        /// <summary>
+        /// The notification service the exception alert goes to, its key and the alert's receiver.
+        /// </summary>
+        public string NotificationServiceUrl { get; set; }
+        public string NotificationServiceApiKey { get; set; }
+        public string ExceptionReceiverAddress { get; set; }
+
+        public TraceAttribute()
+        {
+        }
+
     #region AOP
 
         /// <summary>
@@ -78,9 +89,8 @@ namespace Rensavio.Logging.Standard
             {
                 Logger.Info("OnException : " + (!string.IsNullOrEmpty(args.Exception.Message) ? args.Exception.Message : ""));
             }
-            // Each exception creates a new notifier whose URL, key and receiver properties are
-            // never set here, so they stay null.
-            BasicEmailNotification emailNotification = new BasicEmailNotification();
+            // Each exception creates a new notifier, addressed by the attribute's own properties.
+            BasicEmailNotification emailNotification = CreateEmailNotification();
             // The aspect builds the alert before the exception leaves the method; FlowBehavior is
             // not changed, so the original exception still propagates.
             LogInfo logInfo = GetLogInfo(args,LogType.OnException);
@@ -206,6 +216,53 @@ namespace Rensavio.Logging.Standard
             return JsonConvert.SerializeObject(item, Formatting.Indented);
         }
 
+
+        #endregion
+
+        /// <summary>
+        /// The notifier for an exception alert, addressed by this attribute's properties.
+        /// </summary>
+        protected BasicEmailNotification CreateEmailNotification()
+        {
+            return new BasicEmailNotification
+            {
+                NotificationServiceUrl = NotificationServiceUrl,
+                NotificationServiceApiKey = NotificationServiceApiKey,
+                ExceptionReceiverAddress = ExceptionReceiverAddress
+            };
+        }
+
+        #region Serialization
+
+        protected TraceAttribute(PortableFormatterConstructorContext context)
+        {
+        }
+
+        public class Serializer : ReferenceTypeSerializer
+        {
+            public override void SerializeObject(object obj, IArgumentsWriter constructorArguments, IArgumentsWriter initializationArguments)
+            {
+                var attribute = (TraceAttribute)obj;
+                initializationArguments.SetValue(nameof(ApplicationName), attribute.ApplicationName);
+                initializationArguments.SetValue(nameof(NotificationServiceUrl), attribute.NotificationServiceUrl);
+                initializationArguments.SetValue(nameof(NotificationServiceApiKey), attribute.NotificationServiceApiKey);
+                initializationArguments.SetValue(nameof(ExceptionReceiverAddress), attribute.ExceptionReceiverAddress);
+            }
+
+            public override void DeserializeFields(object obj, IArgumentsReader initializationArguments)
+            {
+                var attribute = (TraceAttribute)obj;
+                attribute.ApplicationName = initializationArguments.GetValue<string>(nameof(ApplicationName));
+                attribute.NotificationServiceUrl = initializationArguments.GetValue<string>(nameof(NotificationServiceUrl));
+                attribute.NotificationServiceApiKey = initializationArguments.GetValue<string>(nameof(NotificationServiceApiKey));
+                attribute.ExceptionReceiverAddress = initializationArguments.GetValue<string>(nameof(ExceptionReceiverAddress));
+            }
+
+            public override object CreateInstance(Type type, IArgumentsReader constructorArguments)
+            {
+                return new TraceAttribute(null);
+            }
+        }
 
         #endregion
     }  

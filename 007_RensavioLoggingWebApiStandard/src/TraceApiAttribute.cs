@@ -46,8 +46,8 @@ namespace Rensavio.Logging.WebApi.Standard
                 Logger.Info("OnException : " + (!string.IsNullOrEmpty(args?.Exception.Message) ? args?.Exception.Message : ""));
 
             // An alert is sent for every failing call, even when the exception message is empty.
-            BasicEmailNotification emailNotification = new BasicEmailNotification();
-            ILogInfo logInfo = GetLogInfo(args, LogType.Error);
+            BasicEmailNotification emailNotification = CreateEmailNotification();
+            ILogInfo logInfo = GetLogInfo(args, LogType.OnException);
 
             emailNotification.SendNotification(logInfo);
         }
@@ -89,7 +89,7 @@ namespace Rensavio.Logging.WebApi.Standard
             // ?. guards args alone, not Exception.
             logInfo.Message = args?.Exception.Message;
             logInfo.StackTrace = args?.Exception.StackTrace;
-            if (logType == LogType.Error)
+            if (logType == LogType.OnException)
             {
                 // The subject is set only for errors; other log types leave it unset.
                 logInfo.Subject = logInfo.ApplicationName + " has got exception in method-" + logInfo.MethodName;

@@ -4,7 +4,7 @@ using Authentication.BusinessObjects.Implementation;
 using Authentication.BusinessObjects.Interface;
 using Authentication.BusinessService.Common;
 using Authentication.BusinessService.Interface;
-using Rensavio.Notification.ServiceContract.Standard.Interfaces;
+using Rensavio.Logging.Standard.ExternalServiceContracts;
 using System.ServiceModel;
 
 namespace Authentication.BusinessService.Implementation
