@@ -133,7 +133,7 @@ namespace Authentication.BusinessService.Implementation
             if (resetRequestResult.Code == 6129)
             {
                 var obj = JObject.FromObject(resetRequestResult.Response);
-                var resetKey = obj.GetValue("resetKey", StringComparison.OrdinalIgnoreCase);
+                var resetKey = obj.GetValue("ResetPasswordKey", StringComparison.OrdinalIgnoreCase);
                 Task.Factory.StartNew(() =>
                 {
                     SendResetPasswordEmail(baseUrl, user.Login, resetKey.Value<string>(), resetType);
