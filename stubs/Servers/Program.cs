@@ -2,8 +2,8 @@
 // appsettings.json (SqlServerPort, SessionManagerUrl, NotificationServiceUrl, MailFolder).
 using System;
 using System.Linq;
-using System.Threading;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Hosting;
 
 namespace Servers
 {
@@ -18,7 +18,7 @@ namespace Servers
             var notifications = HttpStandIns.StartNotificationService(settings["NotificationServiceUrl"], settings["MailFolder"]);
             Console.WriteLine($"SQL Server stand-in on 127.0.0.1:{sql.Port}, session manager on {sessions.Urls.First()}, " +
                 $"notification service on {notifications.Urls.First()} writing to {System.IO.Path.GetFullPath(settings["MailFolder"])}");
-            Thread.Sleep(Timeout.Infinite);
+            notifications.WaitForShutdown();
         }
     }
 }
