@@ -15,7 +15,7 @@ namespace Servers
     public class TdsServer
     {
         private const byte PreLogin = 0x12, Login7 = 0x10, Rpc = 0x03, TabularResult = 0x04;
-        private const byte IntN = 0x26, GuidN = 0x24, BigVarChar = 0xA7, NVarChar = 0xE7, BigChar = 0xAF, NChar = 0xEF;
+        private const byte IntN = 0x26, GuidN = 0x24, BigVarChar = 0xA7, NVarChar = 0xE7;
         private static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
         private readonly TcpListener _listener;
 
@@ -230,20 +230,15 @@ namespace Servers
                     parameter.Value = length == 0 ? null
                         : type == GuidN ? new Guid(bytes)
                         : length == 1 ? bytes[0]
-                        : length == 2 ? BitConverter.ToInt16(bytes)
-                        : length == 4 ? BitConverter.ToInt32(bytes)
-                        : (object)BitConverter.ToInt64(bytes);
+                        : (object)BitConverter.ToInt32(bytes);
                     break;
                 case BigVarChar:
-                case BigChar:
                 case NVarChar:
-                case NChar:
                     var maxLength = reader.ReadUInt16();
                     reader.ReadBytes(5);
                     parameter.TypeInfo = Slice(reader, start);
                     var text = maxLength == 0xFFFF ? ReadPlp(reader) : ReadShortLength(reader);
-                    var unicode = type == NVarChar || type == NChar;
-                    parameter.Value = text == null ? null : unicode ? Encoding.Unicode.GetString(text) : Encoding.Latin1.GetString(text);
+                    parameter.Value = text == null ? null : type == NVarChar ? Encoding.Unicode.GetString(text) : Encoding.Latin1.GetString(text);
                     break;
                 default:
                     throw new NotSupportedException($"TDS type 0x{type:X2} of parameter {parameter.Name}");
@@ -310,8 +305,7 @@ namespace Servers
                         writer.Write((ushort)0xFFFF);
                         break;
                     }
-                    var unicode = typeInfo[0] == NVarChar || typeInfo[0] == NChar;
-                    var bytes = unicode ? Encoding.Unicode.GetBytes((string)value) : Encoding.Latin1.GetBytes((string)value);
+                    var bytes = typeInfo[0] == NVarChar ? Encoding.Unicode.GetBytes((string)value) : Encoding.Latin1.GetBytes((string)value);
                     writer.Write((ushort)bytes.Length);
                     writer.Write(bytes);
                     break;
