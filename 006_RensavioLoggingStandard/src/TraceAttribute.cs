@@ -212,8 +212,16 @@ namespace Rensavio.Logging.Standard
                 return ((ICollection)(object)item).Count.ToString();
             }
 
-            // A large argument object is written out in full as indented JSON.
-            return JsonConvert.SerializeObject(item, Formatting.Indented);
+            // A large argument object is written out in full as indented JSON; one that cannot be
+            // serialized is written as its ToString output, as return values are.
+            try
+            {
+                return JsonConvert.SerializeObject(item, Formatting.Indented);
+            }
+            catch
+            {
+                return $"{item}";
+            }
         }
 
 

@@ -100,8 +100,8 @@ namespace Rensavio.Logging.WebApi.Standard
         private string GetLogInfo(MethodExecutionArgs args)
         {
 
-            // Each argument is written as its runtime type and indented JSON; a null argument
-            // gives an empty type name and the JSON "null".
+            // Each argument is written as its runtime type and indented JSON, or its ToString form
+            // where JSON fails; a null argument gives an empty type name and the JSON "null".
             var inputArgs = string.Join(" ,", args.Arguments.Select(p =>
             {
                 return string.Format("{0} : {1}", p?.GetType(), GetData(p));
@@ -128,7 +128,17 @@ namespace Rensavio.Logging.WebApi.Standard
             }
 
         }
-        private string GetData<T>(T item) => JsonConvert.SerializeObject(item, Formatting.Indented);
+        private string GetData<T>(T item)
+        {
+            try
+            {
+                return JsonConvert.SerializeObject(item, Formatting.Indented);
+            }
+            catch (Exception)
+            {
+                return String.Format("{0}", item);
+            }
+        }
 
         #region Serialization
 

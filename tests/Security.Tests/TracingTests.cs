@@ -58,6 +58,9 @@ namespace Security.Tests
             Assert.Contains("ReturnValue : 2", log);
             Assert.Contains("OnExit : Divide", log);
 
+            aspect.OnEntry(Args(new MemoryStream(), 0));
+            Assert.Contains("Arguments : System.IO.MemoryStream : System.IO.MemoryStream ,System.Int32 : 0", string.Join("\n", _memory.Logs));
+
             args = Args(1, 0);
             args.Exception = Assert.Throws<DivideByZeroException>(() => Divide(1, 0));
             aspect.OnException(args);
@@ -70,11 +73,14 @@ namespace Security.Tests
         {
             var directory = Directory.CreateTempSubdirectory().FullName;
             if (withErrorEmail)
+            {
                 LogManager.Configuration.AddTarget(new MailTarget("ErrorEmail")
                 {
                     From = "app@example.com", To = "alerts@example.com",
                     DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.SpecifiedPickupDirectory, PickupDirectoryLocation = directory
                 });
+                LogManager.ReconfigExistingLoggers();
+            }
             return directory;
         }
 
@@ -101,6 +107,11 @@ namespace Security.Tests
             Assert.Contains("Class Name : Some.Class", mail);
             Assert.Contains("Method Name : Run", mail);
             Assert.Contains("Exception Message : it failed", mail);
+
+            new NlogEmailNotification().SendNotification(logInfo);
+            LogManager.GetLogger("After").Info("still logged");
+            Assert.Equal(2, Directory.GetFiles(directory).Length);
+            Assert.Contains("Info still logged", _memory.Logs);
         }
 
         [Fact]
@@ -113,6 +124,8 @@ namespace Security.Tests
             Assert.Contains("Subject: Alert two", mail);
             Assert.Contains("Method Name : Go", mail);
             Assert.Contains("Exception Message : broken", mail);
+            LogManager.GetLogger("After").Info("still logged");
+            Assert.Contains("Info still logged", _memory.Logs);
         }
     }
 }

@@ -134,7 +134,7 @@ namespace Authentication.BusinessService.Implementation
             {
                 var obj = JObject.FromObject(resetRequestResult.Response);
                 var resetKey = obj.GetValue("ResetPasswordKey", StringComparison.OrdinalIgnoreCase);
-                Task.Factory.StartNew(() =>
+                await Task.Factory.StartNew(() =>
                 {
                     SendResetPasswordEmail(baseUrl, user.Login, resetKey.Value<string>(), resetType);
                 });

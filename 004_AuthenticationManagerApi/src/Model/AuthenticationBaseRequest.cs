@@ -9,8 +9,8 @@ namespace AuthenticationManager.Api.Model
     public class AuthenticationBaseRequest
     {
         [Required]
-        public Guid CompanyReference { get; set; }
+        public Guid? CompanyReference { get; set; }
         [Required]
-        public Guid ContactReference { get; set; }
+        public Guid? ContactReference { get; set; }
     }
 }

@@ -11,7 +11,7 @@ namespace AuthenticationManager.Api.Model
     public string Login { get; set; }
 
     [Required]
-    public int ContactId { get; set; }
+    public int? ContactId { get; set; }
 
     [Required]
     public string CompanyReference { get; set; }

@@ -1,5 +1,4 @@
 using NLog;
-using NLog.Config;
 using NLog.Targets;
 using Rensavio.Logging.Standard.BusinessObjects.Interfaces;
 using System.Text;
@@ -17,8 +16,7 @@ namespace Rensavio.Logging.Standard.BusinessServices.Implementation
             var target1 = LogManager.Configuration.FindTargetByName("ErrorEmail");
             
             MailTarget mailTarget = new MailTarget();
-            // If the target is missing, a Fatal entry is logged but a blank MailTarget is still
-            // sent.
+            // If the target is missing, a Fatal entry is logged and a blank MailTarget is used.
             if (target1 != null)
             {
                 if (target1 is MailTarget)
@@ -30,11 +28,10 @@ namespace Rensavio.Logging.Standard.BusinessServices.Implementation
             }
             SetTarget(mailTarget, logInfo);
 
-            // ConfigureForTargetLogging replaces the whole NLog configuration with this single
-            // target, so later logging goes only to mail.
-            SimpleConfigurator.ConfigureForTargetLogging(mailTarget, LogLevel.Debug);
-            // The logged text is just a trigger, because the target body overrides the message.
-            _logger.Debug("Message");
+            // The alert goes to the mail target alone, so the global NLog configuration stays; the
+            // message is just a trigger, because the target body overrides it. A blank target that
+            // no configuration has initialised sends nothing.
+            mailTarget.WriteAsyncLogEvent(LogEventInfo.Create(LogLevel.Debug, _logger.Name, "Message").WithContinuation(exception => { }));
         }
         public void SetTarget(MailTarget target, ILogInfo logInfo)
         {

@@ -1,5 +1,4 @@
 using NLog;
-using NLog.Config;
 using NLog.Targets;
 using Rensavio.Logging.Standard.BusinessObjects.Interfaces;
 using Rensavio.Logging.Standard.BusinessServices.Interfaces;
@@ -26,10 +25,8 @@ namespace Rensavio.Logging.Standard.BusinessServices.Implementation
 
                 SetTarget(mailTarget, logInfo);
 
-                // This swaps the global NLog configuration for mail-only logging at Debug level
-                // and above.
-                SimpleConfigurator.ConfigureForTargetLogging(mailTarget, LogLevel.Debug);
-                logger.Debug("Message");
+                // The alert goes to the mail target alone; the global NLog configuration stays.
+                mailTarget.WriteAsyncLogEvent(LogEventInfo.Create(LogLevel.Debug, logger.Name, "Message").WithContinuation(exception => { }));
             }
             else
             {
