@@ -170,14 +170,14 @@ namespace Rensavio.Logging.Standard
             // Null arguments have a null type, so they print as " : null"; tables and collections
             // print only their count.
             var properties = string.Join(" ,", args.Arguments.Select(p => string.Format("{0} : {1}", p?.GetType(), GetData(p))).ToList());
-            StringBuilder sb1 = new StringBuilder();
+            StringBuilder logInfo = new StringBuilder();
             if (args.Method.DeclaringType != null)
             {
-                sb1.AppendLine("ClassName : " + args.Method.DeclaringType.Namespace + "." + args.Method.DeclaringType.Name);
+                logInfo.AppendLine("ClassName : " + args.Method.DeclaringType.Namespace + "." + args.Method.DeclaringType.Name);
             }
-            sb1.AppendLine("MethodName : " + args.Method.Name);
-            sb1.AppendLine("Arguments : " + properties);
-            return sb1.ToString();
+            logInfo.AppendLine("MethodName : " + args.Method.Name);
+            logInfo.AppendLine("Arguments : " + properties);
+            return logInfo.ToString();
         }
         /// <summary>
         /// Some return values cannot be serialized, for example because of cycles or members that
@@ -202,14 +202,14 @@ namespace Rensavio.Logging.Standard
         /// </summary>
         private string GetData<T>(T item)
         {
-            if ((object)item is DataTable)
+            if (item is DataTable table)
             {
-                return ((DataTable)(object)item).Rows.Count.ToString();
+                return table.Rows.Count.ToString();
             }
 
-            if ((object)item is ICollection)
+            if (item is ICollection collection)
             {
-                return ((ICollection)(object)item).Count.ToString();
+                return collection.Count.ToString();
             }
 
             // A large argument object is written out in full as indented JSON; one that cannot be

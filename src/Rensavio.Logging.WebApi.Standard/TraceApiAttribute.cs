@@ -65,7 +65,7 @@ namespace Rensavio.Logging.WebApi.Standard
             };
             if (args?.Method != null && args.Method.DeclaringType != null)
             {
-                logInfo.ClassName = args.Method.DeclaringType.Namespace + "." + args.Method.DeclaringType.Name + "";
+                logInfo.ClassName = args.Method.DeclaringType.Namespace + "." + args.Method.DeclaringType.Name;
             }
             if (args?.Method != null)
             {
@@ -109,7 +109,7 @@ namespace Rensavio.Logging.WebApi.Standard
 
             StringBuilder logInfo = new StringBuilder();
             if (args?.Method.DeclaringType != null)
-                logInfo.AppendLine("ClassName : " + args?.Method.DeclaringType.Namespace + "." + args?.Method.DeclaringType.Name + "");
+                logInfo.AppendLine("ClassName : " + args?.Method.DeclaringType.Namespace + "." + args?.Method.DeclaringType.Name);
             logInfo.AppendLine("MethodName : " + args?.Method.Name);
             logInfo.AppendLine("Arguments : " + inputArgs);
             return logInfo.ToString();
@@ -153,13 +153,11 @@ namespace Rensavio.Logging.WebApi.Standard
                 // The base serializer writes the fields inherited from TraceAttribute; nothing
                 // else is added here.
                 base.SerializeObject(obj, constructorArguments, initializationArguments);
-                var attribute = (TraceApiAttribute)obj;
             }
 
             public override void DeserializeFields(object obj, IArgumentsReader initializationArguments)
             {
                 base.DeserializeFields(obj, initializationArguments);
-                var attribute = (TraceApiAttribute)obj;
             }
 
             public override object CreateInstance(Type type, IArgumentsReader constructorArguments)

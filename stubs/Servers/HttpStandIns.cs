@@ -27,7 +27,7 @@ namespace Servers
             {
                 var sessionId = Guid.NewGuid().ToString();
                 Sessions[sessionId] = await new StreamReader(context.Request.Body).ReadToEndAsync();
-                return Results.Json(new { Response = new { SessionId = sessionId } }, statusCode: 201);
+                return Results.Json(new { Response = new { SessionId = sessionId } }, statusCode: StatusCodes.Status201Created);
             }));
         }
 

@@ -125,7 +125,7 @@ namespace Security.Tests
             app.MapGet("/missing", () => Results.NotFound(new { Name = "none" }));
             app.MapPost("/echo", async (HttpContext context) =>
             {
-                context.Response.StatusCode = 201;
+                context.Response.StatusCode = StatusCodes.Status201Created;
                 await context.Request.Body.CopyToAsync(context.Response.Body);
             });
             await app.StartAsync();

@@ -52,7 +52,7 @@ namespace Authentication.BusinessService.Implementation
             var securityTokenDescriptor = new SecurityTokenDescriptor
             {
                 Subject = new ClaimsIdentity(claims),
-                Expires = DateTime.UtcNow.AddMinutes(Convert.ToInt32(_authContainer.ExpireMinutes)),
+                Expires = DateTime.UtcNow.AddMinutes(_authContainer.ExpireMinutes),
                 SigningCredentials = new SigningCredentials(symmetricSecurityKey,
                     _authContainer.SecurityAlgorithm),
                 Issuer = _authContainer.ValidIssuer,

@@ -55,9 +55,7 @@ namespace Authentication.BusinessService.Implementation
                     rr = result["ContactReference"].ToString()
                 };
 
-                var token = JObject.FromObject(claimObject);
-
-                var encryptedToken = AESEncryption.EncryptString(JsonConvert.SerializeObject(token), EncryptionSecretKey);
+                var encryptedToken = AESEncryption.EncryptString(JsonConvert.SerializeObject(claimObject), EncryptionSecretKey);
 
                 var jwt = _authService.GenerateToken(new[]{
                     new Claim(ClaimTypes.UserData, encryptedToken)
@@ -94,9 +92,7 @@ namespace Authentication.BusinessService.Implementation
                     rr = companySwitcher.CompanyToSwitch.ContactReference
                 };
 
-                var token = JObject.FromObject(claimObject);
-
-                var encryptedToken = AESEncryption.EncryptString(JsonConvert.SerializeObject(token), EncryptionSecretKey);
+                var encryptedToken = AESEncryption.EncryptString(JsonConvert.SerializeObject(claimObject), EncryptionSecretKey);
 
                 var jwt = _authService.GenerateToken(new[]{
                     new Claim(ClaimTypes.UserData, encryptedToken)
@@ -211,9 +207,9 @@ namespace Authentication.BusinessService.Implementation
             _userRepository.LogData(SessionManagerApi, JsonConvert.SerializeObject(sessionRequest), restResponse);
             if (restResponse.StatusCode == System.Net.HttpStatusCode.Created)
             {
-                var cSessionManagerResponse =
+                var sessionManagerResponse =
                     JsonConvert.DeserializeObject<SessionManagerResponse>(restResponse.Content);
-                return cSessionManagerResponse.Response?.SessionId;
+                return sessionManagerResponse.Response?.SessionId;
             }
 
             return string.Empty;

@@ -68,9 +68,9 @@ namespace AuthenticationManager.Api.Controllers
         [SwaggerRequestExample(typeof(CompanySwitcherRequest), typeof(CompanySwitcherRequestExample))]
         public async Task<IActionResult> NetworkSwitchAuthenticate([FromBody, Required] CompanySwitcherRequest networkSwitchLoginRequest)
         {
-            var user = _mapper.Map<CompanySwitcherRequest, CompanySwitcher>(networkSwitchLoginRequest);
+            var companySwitcher = _mapper.Map<CompanySwitcherRequest, CompanySwitcher>(networkSwitchLoginRequest);
 
-            var loginAuthentication = await _userService.CompanySwitch(user);
+            var loginAuthentication = await _userService.CompanySwitch(companySwitcher);
 
             // The inverse rule: only 6144 is a success, and any other code, including unexpected
             // ones, becomes 403.
@@ -104,11 +104,11 @@ namespace AuthenticationManager.Api.Controllers
 
             // Throws a null reference on Contains when the "ErrorCodes" section is missing, since
             // Get returns null then.
-            var erroCodes = _configuration.GetSection("ErrorCodes").Get<List<int>>();
+            var errorCodes = _configuration.GetSection("ErrorCodes").Get<List<int>>();
 
             // Codes outside the configured list return 200, so a new failure code needs adding to
             // configuration to produce 400.
-            if (erroCodes.Contains(passwordChanged.Code))
+            if (errorCodes.Contains(passwordChanged.Code))
             {
                 return BadRequest(passwordChanged);
             }

@@ -37,11 +37,11 @@ namespace AuthenticationManager.Api.Controllers
         {
             // Message is null when configuration has no entry for the code; the response still
             // carries the code.
-            var responeMessage = _configuration.GetSection($"ResponseCodes:{code}");
+            var responseMessage = _configuration.GetSection($"ResponseCodes:{code}");
             return new ApiResponse
             {
                 Code = code,
-                Message = responeMessage.Value,
+                Message = responseMessage.Value,
                 Response = actualResponse
             };
         }

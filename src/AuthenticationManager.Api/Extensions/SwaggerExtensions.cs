@@ -96,9 +96,9 @@ namespace AuthenticationManager.Api.Extensions
                         {
                             // E.g. content root "/sites/AuthManager" gives the endpoint
                             // "/AuthManager/swagger/v1/swagger.json".
-                            var getApplicationFolderName = new DirectoryInfo(env.ContentRootPath).Name;
+                            var applicationFolderName = new DirectoryInfo(env.ContentRootPath).Name;
 
-                            c.SwaggerEndpoint($"/{getApplicationFolderName}/swagger/{description.GroupName}/swagger.json",
+                            c.SwaggerEndpoint($"/{applicationFolderName}/swagger/{description.GroupName}/swagger.json",
                                 description.GroupName.ToUpperInvariant());
                         }
                     }

@@ -68,12 +68,12 @@ namespace AuthenticationManager.Api.Filters
                     new JProperty(_configuration.GetSection($"ResponseCodes:{responseCode}").Value,
                         context.ModelState.SelectMany(x => x.Value.Errors).Select(x => x.Exception == null ? x.ErrorMessage : x.Exception.Message)));
 
-                context.Result = (new BadRequestObjectResult(new ApiResponse
+                context.Result = new BadRequestObjectResult(new ApiResponse
                 {
                     Code = responseCode,
                     Message = _configuration.GetSection($"ResponseCodes:{responseCode}").Value,
                     Response = responseErrorMessage
-                }));
+                });
             }
 
             base.OnActionExecuting(context);

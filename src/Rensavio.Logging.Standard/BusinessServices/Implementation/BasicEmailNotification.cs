@@ -19,15 +19,15 @@ namespace Rensavio.Logging.Standard.BusinessServices.Implementation
         public string ExceptionReceiverAddress { get; set; }
         public void SendNotification(ILogInfo logInfo)
         {
-            StringBuilder sb1 = new StringBuilder();
-            sb1.AppendLine("Class Name : " + logInfo.ClassName);
-            sb1.AppendLine("Method Name : " + logInfo.MethodName);
-            sb1.AppendLine("Arguments : " + logInfo.Arguments);
-            sb1.AppendLine("Exception Message : " + logInfo.Message);
-            sb1.AppendLine("Exception StackTrace : " + logInfo.StackTrace);
+            StringBuilder body = new StringBuilder();
+            body.AppendLine("Class Name : " + logInfo.ClassName);
+            body.AppendLine("Method Name : " + logInfo.MethodName);
+            body.AppendLine("Arguments : " + logInfo.Arguments);
+            body.AppendLine("Exception Message : " + logInfo.Message);
+            body.AppendLine("Exception StackTrace : " + logInfo.StackTrace);
             // The receiver and subject are passed as they are, so a null address or a null subject
             // reaches the service unchanged.
-            Send(ExceptionReceiverAddress, logInfo.Subject, sb1.ToString());
+            Send(ExceptionReceiverAddress, logInfo.Subject, body.ToString());
         }
         private void Send(string to, string subject, string body)
         {

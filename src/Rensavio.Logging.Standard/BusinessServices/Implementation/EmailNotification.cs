@@ -13,14 +13,14 @@ namespace Rensavio.Logging.Standard.BusinessServices.Implementation
         private readonly Logger _logger = LogManager.GetCurrentClassLogger();
         public void SendNotification(ILogInfo logInfo)
         {
-            var target1 = LogManager.Configuration.FindTargetByName("ErrorEmail");
+            var errorEmailTarget = LogManager.Configuration.FindTargetByName("ErrorEmail");
             
             MailTarget mailTarget = new MailTarget();
             // If the target is missing, a Fatal entry is logged and a blank MailTarget is used.
-            if (target1 != null)
+            if (errorEmailTarget != null)
             {
-                if (target1 is MailTarget)
-                    mailTarget = target1 as MailTarget;
+                if (errorEmailTarget is MailTarget)
+                    mailTarget = errorEmailTarget as MailTarget;
             }
             else
             {
@@ -37,13 +37,13 @@ namespace Rensavio.Logging.Standard.BusinessServices.Implementation
         {
             target.Name = "Mailing";
             target.Subject = logInfo.Subject;
-            StringBuilder sb1 = new StringBuilder();
-            sb1.AppendLine($"Class Name : {logInfo.ClassName}");
-            sb1.AppendLine($"Method Name : {logInfo.MethodName}");
-            sb1.AppendLine($"Arguments : {logInfo.Arguments}");
-            sb1.AppendLine($"Exception Message : {logInfo.Message}");
-            sb1.AppendLine($"Exception StackTrace : {logInfo.StackTrace}");
-            target.Body = sb1.ToString();
+            StringBuilder body = new StringBuilder();
+            body.AppendLine($"Class Name : {logInfo.ClassName}");
+            body.AppendLine($"Method Name : {logInfo.MethodName}");
+            body.AppendLine($"Arguments : {logInfo.Arguments}");
+            body.AppendLine($"Exception Message : {logInfo.Message}");
+            body.AppendLine($"Exception StackTrace : {logInfo.StackTrace}");
+            target.Body = body.ToString();
         }
     }
 }

@@ -14,14 +14,14 @@ namespace Rensavio.Logging.Standard.BusinessServices.Implementation
         public void SendNotification(ILogInfo logInfo)
         {
             Logger logger = LogManager.GetCurrentClassLogger();
-            var target1 = LogManager.Configuration.FindTargetByName("ErrorEmail");
+            var errorEmailTarget = LogManager.Configuration.FindTargetByName("ErrorEmail");
             MailTarget mailTarget = new MailTarget();
-            if (target1 != null)
+            if (errorEmailTarget != null)
             {
                 // If a target named "ErrorEmail" exists but is not a MailTarget, a fresh
                 // MailTarget is used in its place.
-                if (target1 is MailTarget)
-                    mailTarget = target1 as MailTarget;
+                if (errorEmailTarget is MailTarget)
+                    mailTarget = errorEmailTarget as MailTarget;
 
                 SetTarget(mailTarget, logInfo);
 
@@ -37,13 +37,13 @@ namespace Rensavio.Logging.Standard.BusinessServices.Implementation
         {
             target.Name = "Mailing";
             target.Subject = logInfo.Subject;
-            StringBuilder sb1 = new StringBuilder();
-            sb1.AppendLine($"Class Name : {logInfo.ClassName}");
-            sb1.AppendLine($"Method Name : {logInfo.MethodName}");
-            sb1.AppendLine($"Arguments : {logInfo.Arguments}");
-            sb1.AppendLine($"Exception Message : {logInfo.Message}");
-            sb1.AppendLine($"Exception StackTrace : {logInfo.StackTrace}");
-            target.Body = sb1.ToString();
+            StringBuilder body = new StringBuilder();
+            body.AppendLine($"Class Name : {logInfo.ClassName}");
+            body.AppendLine($"Method Name : {logInfo.MethodName}");
+            body.AppendLine($"Arguments : {logInfo.Arguments}");
+            body.AppendLine($"Exception Message : {logInfo.Message}");
+            body.AppendLine($"Exception StackTrace : {logInfo.StackTrace}");
+            target.Body = body.ToString();
         }
     }
 }
