@@ -169,14 +169,14 @@ namespace Rensavio.Logging.Standard
            
             // Null arguments have a null type, so they print as " : null"; tables and collections
             // print only their count.
-            var properties = string.Join(" ,", args.Arguments.Select(p => string.Format("{0} : {1}", p?.GetType(), GetData(p))).ToList());
+            var inputArgs = string.Join(" ,", args.Arguments.Select(p => string.Format("{0} : {1}", p?.GetType(), GetData(p))).ToList());
             StringBuilder logInfo = new StringBuilder();
             if (args.Method.DeclaringType != null)
             {
                 logInfo.AppendLine("ClassName : " + args.Method.DeclaringType.Namespace + "." + args.Method.DeclaringType.Name);
             }
             logInfo.AppendLine("MethodName : " + args.Method.Name);
-            logInfo.AppendLine("Arguments : " + properties);
+            logInfo.AppendLine("Arguments : " + inputArgs);
             return logInfo.ToString();
         }
         /// <summary>
